@@ -1,0 +1,42 @@
+using System;
+using System.Configuration;
+
+namespace EvviTia.MobileEmail.Web
+{
+	/// <summary>
+	/// Summary description for Security.
+	/// </summary>
+	public class Security
+	{
+		#region Constructors
+
+		public Security()
+		{
+		}
+		
+		#endregion
+
+		#region Static methods
+		
+		public static bool SecurityCheck(string enteredPassword, string host)
+		{
+			// Check password if one has been set
+			string password = ConfigurationSettings.AppSettings["Password"];
+			if(password != "" && enteredPassword != password)
+				return false;
+
+			// Check client if one has been set
+			if (ConfigurationSettings.AppSettings["Clients"] == "")
+				return true;
+
+			string[] allowedClients = ConfigurationSettings.AppSettings["Clients"].Split(';');
+			bool allowed = false;
+			string client = System.Net.Dns.Resolve(host).HostName;
+			foreach(string allowedClient in allowedClients)
+				if(client.IndexOf(allowedClient) >= 0)
+					allowed = true;
+			return allowed;
+		}
+		#endregion
+	}
+}
