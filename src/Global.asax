@@ -1,0 +1,1 @@
+<%@ Application Inherits="EvviTia.MobileEmail.Web.Global" %>
