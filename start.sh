@@ -19,9 +19,10 @@ done
 dotnet build "$ROOT/src/BackEnd.csproj" -nologo -v q
 
 postfix status >/dev/null 2>&1 || postfix start
-pgrep -x dovecot >/dev/null || dovecot -c "$ROOT/conf/dovecot.conf"
-pgrep -f fastcgi-mono-server4 >/dev/null ||
+pgrep -x dovecot >/dev/null || dovecot -c "$ROOT/conf/dovecot.conf" >>/var/log/dovecot.log 2>&1
+if ! pgrep -f fastcgi-mono-server4 >/dev/null; then
 	nohup fastcgi-mono-server4 /applications=/:"$ROOT/src" /socket=tcp:127.0.0.1:9000 >/var/log/backend-mono.log 2>&1 &
+fi
 
 cat > /etc/nginx/conf.d/backend.conf <<CONF
 server {
