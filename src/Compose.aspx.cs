@@ -115,7 +115,7 @@ namespace EvviTia.MobileEmail.Web
 
 			mailMan.SendEmail(email);
 
-			Response.Redirect("inbox.aspx?pw=" + Request.QueryString["pw"]);
+			Response.Redirect("inbox.aspx?pw=" + Server.UrlEncode(Request.QueryString["pw"]));
 		}
 	}
 }

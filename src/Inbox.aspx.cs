@@ -15,7 +15,7 @@ namespace EvviTia.MobileEmail.Web
 	public class Inbox : System.Web.UI.Page
 	{
 		protected System.Web.UI.WebControls.Label Label1;
-        private static MailMan mailMan;
+        private MailMan mailMan;
 		private int FETCH_BATCH_SIZE = int.Parse(ConfigurationSettings.AppSettings["FetchBatchSize"]);
 		private int MESSAGES_PER_PAGE = int.Parse(ConfigurationSettings.AppSettings["MessagesPerPage"]);
 
@@ -74,23 +74,23 @@ namespace EvviTia.MobileEmail.Web
 				if (subject == string.Empty)
 					subject = "(No subject)";
 
-				if (Regex.IsMatch(email.FromAddress, blockedAddresses) && Regex.IsMatch(email.Subject, blockedSubjects))
+				if ((blockedAddresses != "" || blockedSubjects != "") && Regex.IsMatch(email.FromAddress, blockedAddresses) && Regex.IsMatch(email.Subject, blockedSubjects))
 				{
 					ignored = ignored + 1;
 					continue;
 				}
 
-				stringBuilder.Append(string.Format("{0}<br><i>{1}</i><br><a href=\"message.aspx?uidl={2}&pw={3}\">{4}</a><br><br>", email.LocalDate, Server.HtmlEncode(fromName), email.Uidl, pw, Server.HtmlEncode(subject)));
+				stringBuilder.Append(string.Format("{0}<br><i>{1}</i><br><a href=\"message.aspx?uidl={2}&pw={3}\">{4}</a><br><br>", email.LocalDate, Server.HtmlEncode(fromName), email.Uidl, Server.UrlEncode(pw), Server.HtmlEncode(subject)));
 				msgsListed++;
 			}
 
-            Label1.Text = string.Format("<b>{0} messages</b> <a href=\"compose.aspx?pw={1}\">[New]</a><br>", numEmails, pw);
+            Label1.Text = string.Format("<b>{0} messages</b> <a href=\"compose.aspx?pw={1}\">[New]</a><br>", numEmails, Server.UrlEncode(pw));
 			if (ignored > 0)
 				Label1.Text += string.Format("({0} ignored)<br>", ignored);
 			Label1.Text += "<br>";
 			Label1.Text += stringBuilder.ToString();
 			if (i >= 0)
-				Label1.Text += string.Format("<a href=\"inbox.aspx?startAt={0}&pw={1}\">&lt;&lt;</a>", i, pw);
+				Label1.Text += string.Format("<a href=\"inbox.aspx?startAt={0}&pw={1}\">&lt;&lt;</a>", i, Server.UrlEncode(pw));
 		}
 
 		#region Web Form Designer generated code

@@ -13,7 +13,7 @@ namespace EvviTia.MobileEmail.Web
 	public class message : System.Web.UI.Page
 	{
 		protected System.Web.UI.WebControls.Label Label1;
-		private static MailMan mailMan;
+		private MailMan mailMan;
 		private const int TRUNCATED_MESSAGE_LENGTH = 1000;
 
 		private void Page_Load(object sender, System.EventArgs e)
@@ -44,13 +44,15 @@ namespace EvviTia.MobileEmail.Web
 			else
 				rephrasedSubject = "RE: " + email.Subject;
 
-			string replyLink = string.Format("compose.aspx?pw={0}&re={1}&subject={2}&to={3}", pw, Server.UrlEncode(uidl), Server.UrlEncode(rephrasedSubject), Server.UrlEncode(email.FromAddress));
+			string replyLink = string.Format("compose.aspx?pw={0}&re={1}&subject={2}&to={3}", Server.UrlEncode(pw), Server.UrlEncode(uidl), Server.UrlEncode(rephrasedSubject), Server.UrlEncode(email.FromAddress));
 
 			Label1.Text = string.Format("{0}<br><i><a href=\"{4}\">{1} ({2})</a></i><br><b>{3}</b><hr>", email.LocalDate, Server.HtmlEncode(email.FromName), Server.HtmlEncode(email.FromAddress), Server.HtmlEncode(email.Subject), replyLink);
 
 			string body = email.Body;
 			if(body.ToLower().IndexOf("<body>") == -1)
 				body = Server.HtmlEncode(body).Replace("\n", "<br>");
+			else
+				body = new Ganss.Xss.HtmlSanitizer().Sanitize(body);
 			if(Request.QueryString["show"] != "all" && body.Length > TRUNCATED_MESSAGE_LENGTH)
 			{
 				body = body.Substring(0, TRUNCATED_MESSAGE_LENGTH);
@@ -59,7 +61,7 @@ namespace EvviTia.MobileEmail.Web
 			Label1.Text += body;
 			
 			if(truncated)
-				Label1.Text += string.Format("<br><br><a href=\"message.aspx?uidl={0}&show=all&pw={1}\">Full message</a>", uidl, pw);
+				Label1.Text += string.Format("<br><br><a href=\"message.aspx?uidl={0}&show=all&pw={1}\">Full message</a>", uidl, Server.UrlEncode(pw));
 		}
 
 		#region Web Form Designer generated code

@@ -32,8 +32,11 @@ namespace EvviTia.MobileEmail.Web
 			string[] allowedClients = ConfigurationSettings.AppSettings["Clients"].Split(';');
 			bool allowed = false;
 			string client = System.Net.Dns.Resolve(host).HostName;
+			// A reverse name can be forged: it counts only if it leads back to the caller's address
+			if (Array.IndexOf(System.Net.Dns.Resolve(client).AddressList, System.Net.IPAddress.Parse(host)) < 0)
+				return false;
 			foreach(string allowedClient in allowedClients)
-				if(client.IndexOf(allowedClient) >= 0)
+				if(client == allowedClient || client.EndsWith("." + allowedClient))
 					allowed = true;
 			return allowed;
 		}

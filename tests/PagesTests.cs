@@ -44,6 +44,14 @@ public class PagesTests
 		Assert.Contains("Notice " + tag, page);
 		Assert.DoesNotContain("Bounce " + tag, page);
 		Assert.Matches("</a><br>\\([1-9]\\d* ignored\\)<br><br>", page);
+
+		// With neither pattern set, nothing is ignored
+		WithSettings(new[] { "BlockedFromAddresses", "", "BlockedSubjects", "" }, () =>
+		{
+			string all = Get("inbox.aspx?pw=" + Password);
+			Assert.Contains("Bounce " + tag, all);
+			Assert.DoesNotContain("ignored", all);
+		});
 	}
 
 	[Fact]
@@ -67,9 +75,11 @@ public class PagesTests
 	}
 
 	[Fact]
-	public void WrongPasswordGivesEmptyPage()
+	public void WrongPasswordOrClientGivesEmptyPage()
 	{
 		Assert.Equal("", Get("inbox.aspx?pw=wrong"));
+		// The caller's name, localhost, merely holds the allowed client
+		WithSettings(new[] { "Clients", "local" }, () => Assert.Equal("", Get("inbox.aspx?pw=" + Password)));
 	}
 
 	[Fact]
@@ -89,7 +99,7 @@ public class PagesTests
 		string longOne = Unique(), answered = Unique(), html = Unique();
 		Deliver("long@localhost", longOne, new string('a', 1500));
 		Deliver("re@localhost", "Re: " + answered, "answer");
-		Deliver("html@localhost", html, $"<html><body><p>{html}</p></body></html>", "html");
+		Deliver("html@localhost", html, $"<html><body><p>{html}</p><script>alert(1)</script></body></html>", "html");
 
 		string uidl = Uidl(longOne);
 		string page = Get($"message.aspx?uidl={uidl}&pw={Password}");
@@ -98,7 +108,9 @@ public class PagesTests
 		Assert.Contains(new string('a', 1500), Get($"message.aspx?uidl={uidl}&show=all&pw={Password}"));
 
 		Assert.Contains($"&subject=Re%3a+{answered}&", Get($"message.aspx?uidl={Uidl("Re: " + answered)}&pw={Password}"));
-		Assert.Contains($"<p>{html}</p>", Get($"message.aspx?uidl={Uidl(html)}&pw={Password}"));
+		string shown = Get($"message.aspx?uidl={Uidl(html)}&pw={Password}");
+		Assert.Contains($"<p>{html}</p>", shown);
+		Assert.DoesNotContain("<script>", shown);
 	}
 
 	// Fills the compose form as a browser would and presses Send.

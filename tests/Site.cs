@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -17,6 +18,25 @@ static class Site
 	static DateTimeOffset clock;
 
 	public static string Get(string path) => Http.GetStringAsync(path).Result;
+
+	static readonly string Config = Path.Combine(AppContext.BaseDirectory, "../../../../src/Web.config");
+
+	// Runs the test with the settings (key, value, key, value ...) changed in src/Web.config, then puts the file back.
+	// The site restarts on each change; a request sent while it does may hang, so each change is given time.
+	public static void WithSettings(string[] settings, Action test)
+	{
+		string original = File.ReadAllText(Config), changed = original;
+		for (int i = 0; i < settings.Length; i += 2)
+			changed = Regex.Replace(changed, $"key=\"{settings[i]}\" value=\"[^\"]*\"", $"key=\"{settings[i]}\" value=\"{settings[i + 1]}\"");
+		try { Write(changed); test(); }
+		finally { Write(original); }
+	}
+
+	static void Write(string config)
+	{
+		File.WriteAllText(Config, config);
+		Thread.Sleep(5000);
+	}
 
 	public static string Unique() => "T" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
