@@ -34,11 +34,11 @@ namespace EvviTia.MobileEmail.Web
 			if(!Page.IsPostBack)
 			{
 				if(Request.QueryString["re"] != null)
-					re.Text = Request.QueryString["re"].ToString();
+					re.Text = Request.QueryString["re"];
 				if(Request.QueryString["subject"] != null)
-					subject.Text = Request.QueryString["subject"].ToString();
+					subject.Text = Request.QueryString["subject"];
 				if(Request.QueryString["to"] != null)
-					to.Text = Request.QueryString["to"].ToString();
+					to.Text = Request.QueryString["to"];
 			}
 		}
 
