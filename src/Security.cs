@@ -18,7 +18,7 @@ namespace EvviTia.MobileEmail.Web
 
 		#region Static methods
 		
-		public static bool SecurityCheck(string enteredPassword, string host)
+		public static bool SecurityCheck(string enteredPassword, string address)
 		{
 			// Check password if one has been set
 			string password = ConfigurationSettings.AppSettings["Password"];
@@ -31,9 +31,9 @@ namespace EvviTia.MobileEmail.Web
 
 			string[] allowedClients = ConfigurationSettings.AppSettings["Clients"].Split(';');
 			bool allowed = false;
-			string client = System.Net.Dns.Resolve(host).HostName;
+			string client = System.Net.Dns.Resolve(address).HostName;
 			// A reverse name can be forged: it counts only if it leads back to the caller's address
-			if (Array.IndexOf(System.Net.Dns.Resolve(client).AddressList, System.Net.IPAddress.Parse(host)) < 0)
+			if (Array.IndexOf(System.Net.Dns.Resolve(client).AddressList, System.Net.IPAddress.Parse(address)) < 0)
 				return false;
 			foreach(string allowedClient in allowedClients)
 				if(client == allowedClient || client.EndsWith("." + allowedClient))
